@@ -1,0 +1,6 @@
+// Stand-in for BepInEx's loader namespace, which the plugin names in a using only.
+namespace BepInEx.Bootstrap;
+
+public class Chainloader
+{
+}

@@ -1,0 +1,8 @@
+// Stand-in for Photon's property table.
+using System.Collections.Generic;
+
+namespace ExitGames.Client.Photon;
+
+public class Hashtable : Dictionary<object, object>
+{
+}
