@@ -400,6 +400,7 @@ public class repo_espeak : BaseUnityPlugin
         [HarmonyPrefix]
         static bool StartSpeakingWithHighlightPrefix(ref string text, bool crouch, TTSVoice __instance)
         {
+            if (!SemiFunc.IsMultiplayer()) return true;
             playerEspeak player = __instance.GetComponent<playerEspeak>();
 
 
@@ -497,8 +498,8 @@ public class repo_espeak : BaseUnityPlugin
         [HarmonyPostfix]
         static void AwakeSpeechPost(TTSVoice __instance)
         {
-            // Components are added only in multiplayer, so in single player the
-            // StartSpeakingWithHighlight prefix finds no playerEspeak.
+            // Components are added only in multiplayer; in single player the game speaks with its
+            // own voice.
             if (!SemiFunc.IsMultiplayer()) return;
             playerEspeak player = __instance.gameObject.AddComponent<playerEspeak>();
 

@@ -166,4 +166,14 @@ public class ChatTests
         Assert.Equal(played + 1, source.played.Count);
         Assert.Empty(Game.Words(Game.local));
     }
+
+    [Fact]
+    public void InSinglePlayerTheGamesOwnVoiceSpeaks()
+    {
+        SemiFunc.multiplayer = false;
+        PlayerAvatar player = Program.Join(true);
+        MonoBehaviour.RunFrame();
+        string log = Game.Run(() => player.ChatMessageSend("hello", false));
+        Assert.Contains("game voice says: hello", log);
+    }
 }
