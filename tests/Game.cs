@@ -39,9 +39,9 @@ internal static class Game
     }
 
     /// <summary>
-    /// A multiplayer level in state Main, every voice chat recording, no player crouching or
-    /// disabled and nothing queued; the players' own voice and the voice for players without the
-    /// plugin set apart, with full sentences off.
+    /// A multiplayer level in state Main, every voice chat recording, the local player not disabled
+    /// and nothing queued; the players' own voice and the voice for players without the plugin set
+    /// apart, with full sentences off.
     /// </summary>
     public static void Reset()
     {
@@ -52,8 +52,7 @@ internal static class Game
             voiceChat.recordingEnabled = true;
             voiceChat.ttsVoice.GetComponent<playerEspeak>()?.stopSentence();
         }
-        local.isCrouching = local.isDisabled = false;
-        repo_espeak.language.Value = "en";
+        local.isDisabled = false;
         repo_espeak.variant.Value = "f2";
         repo_espeak.pitch.Value = 60;
         repo_espeak.speed.Value = 200;
@@ -62,7 +61,6 @@ internal static class Game
         repo_espeak.default_pitch.Value = 30;
         repo_espeak.default_speed.Value = 150;
         repo_espeak.natural_voice.Value = false;
-        repo_espeak.natural_gap.Value = 10;
         repo_espeak.blacklist.Value = "...";
     }
 

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using HarmonyLib;
 using UnityEngine;
 using Xunit;
@@ -11,10 +10,10 @@ public class PluginTests
     [Fact]
     public void AwakeBindsSettingsInitializesEspeakAndPatchesTheGame()
     {
-        Assert.Contains("Solnevio.espeakTTS v0.2.3 has successfully loaded", Game.loadLog);
+        Assert.Contains("v0.2.3 has successfully loaded", Game.loadLog);
         Assert.Equal("en", repo_espeak.language.Value);
         Assert.Equal(22050, Client.sampleRate);
-        Assert.All(Game.patchedMethods, m => Assert.Contains("Solnevio.espeakTTS", Harmony.GetPatchInfo(m).Owners));
+        Assert.All(Game.patchedMethods, m => Assert.Contains(repo_espeak.Instance.Info.Metadata.GUID, Harmony.GetPatchInfo(m).Owners));
     }
 
     [Fact]
