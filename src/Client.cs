@@ -77,16 +77,17 @@ internal static class Client{
     private static int OnSynth(IntPtr wav, int numsamples, IntPtr events) {
         Event first = (Event)Marshal.PtrToStructure(events, typeof(Event));
         TTSWord word = (TTSWord)GCHandle.FromIntPtr(first.UserData).Target;
+        List<float> buffer = pending[word];
         // A null buffer ends the message.
         if(wav == IntPtr.Zero) {
-            word.audio_buffer = pending[word].ToArray();
+            word.audio_buffer = buffer.ToArray();
             pending.Remove(word);
             return 0;
         }
         short[] samples = new short[numsamples];
         Marshal.Copy(wav, samples, 0, numsamples);
         foreach (short sample in samples) {
-            pending[word].Add(sample / 32768f);
+            buffer.Add(sample / 32768f);
         }
         return 0;
     }
