@@ -70,6 +70,8 @@ class playerEspeak : MonoBehaviour{
                 end_timestamp = currentTimestamp + (long)(a.length * 1000);
                 words[0].TTSInstance.VoiceText(words[0].word, a.length);
                 words[0].TTSInstance.audioSource.PlayOneShot(a);
+                // The clip is freed once it has played, so clips do not pile up over a session.
+                Destroy(a, a.length);
 
                 words.RemoveAt(0);
             }

@@ -23,6 +23,13 @@ public class Object
 
     public int GetInstanceID() => instanceID;
 
+    /// <summary>
+    /// The engine frees the object after t seconds; here the garbage collector frees it.
+    /// </summary>
+    public static void Destroy(Object obj, float t)
+    {
+    }
+
     public static implicit operator bool(Object o) => (object)o != null;
 }
 
