@@ -64,14 +64,14 @@ class playerEspeak : MonoBehaviour{
             if(words[0].audio_buffer != null && !stop) {
                 repo_espeak.Logger.LogDebug(string.Format("{0}: Playing word: {1}", ttsvoice.GetInstanceID(), words[0].word));
 
-                AudioClip a = AudioClip.Create("espeakTTS" + ttsvoice.GetInstanceID().ToString(), words[0].audio_buffer.Length, 1, Client.sampleRate, false);
-                a.SetData(words[0].audio_buffer, 0);
+                AudioClip clip = AudioClip.Create("espeakTTS" + ttsvoice.GetInstanceID().ToString(), words[0].audio_buffer.Length, 1, Client.sampleRate, false);
+                clip.SetData(words[0].audio_buffer, 0);
                 // For example, a 0.4 s clip blocks the queue for 400 ms.
-                end_timestamp = currentTimestamp + (long)(a.length * 1000);
-                words[0].TTSInstance.VoiceText(words[0].word, a.length);
-                words[0].TTSInstance.audioSource.PlayOneShot(a);
+                end_timestamp = currentTimestamp + (long)(clip.length * 1000);
+                words[0].TTSInstance.VoiceText(words[0].word, clip.length);
+                words[0].TTSInstance.audioSource.PlayOneShot(clip);
                 // The clip is freed once it has played, so clips do not pile up over a session.
-                Destroy(a, a.length);
+                Destroy(clip, clip.length);
 
                 words.RemoveAt(0);
             }
@@ -108,8 +108,8 @@ class playerEspeak : MonoBehaviour{
     private void schedule_play(List<string> word_list, TTSVoice TTSInstance, bool whisper = false, eSpeakParameters? parameters = null) {
         parameters = parameters ?? TTSParameters;
 
-        foreach (string i in word_list) {
-            TTSWord w = new TTSWord(i, TTSInstance, (eSpeakParameters) parameters, whisper, null);
+        foreach (string word in word_list) {
+            TTSWord w = new TTSWord(word, TTSInstance, (eSpeakParameters) parameters, whisper, null);
             // Words are queued before audio generation is requested, so playback follows text
             // order.
             words.Add(w);

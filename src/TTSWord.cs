@@ -12,13 +12,13 @@ public class TTSWord
     public float[] audio_buffer { get; set; }
     public bool whisper { get; }
 
-    public TTSWord(string w, TTSVoice a, eSpeakParameters p, bool c = false, float[] ab = null)
+    public TTSWord(string word, TTSVoice TTSInstance, eSpeakParameters parameters, bool whisper = false, float[] audio_buffer = null)
     {
-        word = w;
-        TTSInstance = a;
-        parameters = p;
-        audio_buffer = ab;
+        this.word = word;
+        this.TTSInstance = TTSInstance;
+        this.parameters = parameters;
+        this.audio_buffer = audio_buffer;
         // The whisper flag comes from the crouch state when the message was sent.
-        whisper = c;
+        this.whisper = whisper;
     }
 }
