@@ -371,10 +371,9 @@ public class repo_espeak : BaseUnityPlugin
     {
         Harmony ??= new Harmony(Info.Metadata.GUID);
         Harmony.PatchAll(typeof(HarmonyPatches));
-        MethodInfo m = null;
         // The game exposes ChatMessageSend either with a bool flag or without one, so both
         // signatures are tried; if neither exists the prefix is never attached.
-        m = typeof(PlayerAvatar).GetMethod("ChatMessageSend", new Type[] { typeof(string), typeof(bool) });
+        MethodInfo m = typeof(PlayerAvatar).GetMethod("ChatMessageSend", new Type[] { typeof(string), typeof(bool) });
 
         if (m == null)
         {
@@ -436,7 +435,6 @@ public class repo_espeak : BaseUnityPlugin
         public static bool ChatMessageSendPrefix(ref string _message, object[] __args, PlayerAvatar __instance)
         {
             bool hasSpeakingFlag = false;
-            string customLang;
             // __args covers both signatures; the flag is read only when the two-argument form was
             // patched.
             if (__args.Length > 1 && __args[1] is bool b)
@@ -444,7 +442,7 @@ public class repo_espeak : BaseUnityPlugin
                 hasSpeakingFlag = b;
             }
 
-            customLang = language.Value;
+            string customLang = language.Value;
             // A leading tag such as "[fr] hello" picks "fr" for this one message and is stripped
             // before sending; the tag is not checked against language_list.
             var pattern = @"^\[(.*?)\]\s*";
