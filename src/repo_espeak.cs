@@ -408,10 +408,10 @@ public class repo_espeak : BaseUnityPlugin
                 __instance.playerAvatar.photonView.Owner.CustomProperties.TryGetValue("espeakVersion", out object espeakVersion);
                 if (espeakVersion is int current_espeakVersion)
                 {
-                    // Only an integer 1 counts as a matching add-on version; the sender's RPC
-                    // already carries their own voice, so the vanilla call is dropped to avoid
-                    // speaking twice.
-                    if (current_espeakVersion == 1) return false;
+                    // Only an integer equal to mod_version counts as a matching add-on version;
+                    // the sender's RPC already carries their own voice, so the vanilla call is
+                    // dropped to avoid speaking twice.
+                    if (current_espeakVersion == punEspeak.mod_version) return false;
                     // Any other integer version falls through to the default voice below rather
                     // than being ignored.
                     Logger.LogDebug($"{__instance.playerAvatar.GetInstanceID()} has an incompatible mod version. You won't be able to hear their custom voice.");
