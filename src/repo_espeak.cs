@@ -494,7 +494,7 @@ public class repo_espeak : BaseUnityPlugin
 
         [HarmonyPatch(typeof(TTSVoice), nameof(TTSVoice.Start))]
         [HarmonyPostfix]
-        static void AwakeSpeechPost(TTSVoice __instance)
+        static void StartTTSVoicePost(TTSVoice __instance)
         {
             // Components are added only in multiplayer; in single player the game speaks with its
             // own voice.
